@@ -1,0 +1,29 @@
+using System;
+using System.Text;
+
+public class Globals
+{
+    public static UInt32 processingDrops;
+    public static UInt32 ethernetDrops;
+    public static UInt32 triggerDrops;
+    public static double ethernetRate;
+    public static int _ticks;
+    public static TimeSpan timeDiff;
+    /// <summary>
+    /// Starts equal to Constants.MaxTransmitRate but is a separate literal.
+    /// </summary>
+    public static int tRate = 100;
+    public static Double fRate = 0;
+    public static int tRate_Reduction = 10;
+    public static double reductionRate = 0;
+    public static bool toAdjust = false;
+    public static bool complete = false;
+    public static bool toEndConfigue = false;
+    public static bool displayBox = false;
+    public static int configOption = 0;
+    public static StringBuilder sb = new StringBuilder();
+    /// <summary>
+    /// Captured once, when the Globals type is first initialized, not on each access.
+    /// </summary>
+    public static DateTime start = DateTime.Now;
+}
