@@ -742,6 +742,9 @@ namespace MMTransfer
                 // As a background thread it does not keep the process alive.
                 m_UpdateListThread.IsBackground = true;
                 m_UpdateListThread.SetApartmentState(ApartmentState.STA);
+                // Set before the start, so a poll right after this call cannot see the search as
+                // finished before the thread has begun.
+                m_bUpdateListThread_IsRunning = true;
                 m_UpdateListThread.Start();
             }
             catch (KException KExc)
@@ -1885,11 +1888,11 @@ namespace MMTransfer
                 {
                     if (bG2Sensor == true)
                     {
-                        CheckErrorFlags = CheckErrorFlags | (int)ErrorNumber.G2xxxWrongScanMode;
+                        CheckErrorFlags = CheckErrorFlags | (int)CheckAquire_ErrorBits.ScanModeSurface;
                     }
                     else
                     {
-                        CheckErrorFlags = CheckErrorFlags | (int)ErrorNumber.G3xxxWrongScanMode;
+                        CheckErrorFlags = CheckErrorFlags | (int)CheckAquire_ErrorBits.ScanModeProfileSurface;
                     }
                     
                 }
@@ -1900,7 +1903,7 @@ namespace MMTransfer
                     if (Setup.UniformSpacingAvailable == true &&
                         Setup.UniformSpacingEnabled == false)
                     {
-                        CheckErrorFlags = CheckErrorFlags | (int)ErrorNumber.UniformSpacing;
+                        CheckErrorFlags = CheckErrorFlags | (int)CheckAquire_ErrorBits.UniformSpacing;
                     }
                 }
                 //Check whether the data source is enabled on the used protocol port
@@ -1910,26 +1913,26 @@ namespace MMTransfer
                     // Ethernet output at all, the same error flag is set.
                     if (m_SensorStructList[ListIndex].m_Sensor.Output.GetEthernetAt(0).Protocol != 0)
                     {
-                        CheckErrorFlags = CheckErrorFlags | (int)ErrorNumber.ProtocolNo0;
+                        CheckErrorFlags = CheckErrorFlags | (int)CheckAquire_ErrorBits.OutputGocator;
                     }
                 }
                 else
                 {
-                    CheckErrorFlags = CheckErrorFlags | (int)ErrorNumber.ProtocolNo0;
+                    CheckErrorFlags = CheckErrorFlags | (int)CheckAquire_ErrorBits.OutputGocator;
                 }
 
                 // Output sources are read only when Ethernet output 0 exists and uses protocol 0.
-                if ((CheckErrorFlags & (int)ErrorNumber.ProtocolNo0) == 0)
+                if ((CheckErrorFlags & (int)CheckAquire_ErrorBits.OutputGocator) == 0)
                 {
                     GoEthernet OutEthernetSettings = m_SensorStructList[ListIndex].m_Sensor.Output.GetEthernetAt(0);
                     if (bG2Sensor == true)
                     {
                         //Check whether the needed surface data source is output in ethernet
-                        if ((CheckErrorFlags & (int)ErrorNumber.G2xxxWrongScanMode) == 0)
+                        if ((CheckErrorFlags & (int)CheckAquire_ErrorBits.ScanModeSurface) == 0)
                         {
                             if (OutEthernetSettings.GetSourceCount(GoOutputSource.Surface) <= 0)
                             {                                
-                                CheckErrorFlags = CheckErrorFlags | (int)ErrorNumber.Resampled;
+                                CheckErrorFlags = CheckErrorFlags | (int)CheckAquire_ErrorBits.OutputSurface;
                             }
                         }
 
@@ -1937,7 +1940,7 @@ namespace MMTransfer
                     else
                     {
                         //Check whether the needed profile or surface data source is output in ethernet
-                        if ((CheckErrorFlags & (int)ErrorNumber.G3xxxWrongScanMode) == 0)
+                        if ((CheckErrorFlags & (int)CheckAquire_ErrorBits.ScanModeProfileSurface) == 0)
                         {
                             long TestProfileDataSource = OutEthernetSettings.GetSourceCount(GoOutputSource.Profile);
                             long TestSurfaceDataSource = OutEthernetSettings.GetSourceCount(GoOutputSource.Surface);
@@ -1947,14 +1950,14 @@ namespace MMTransfer
                             {
                                 if (TestProfileDataSource <= 0)
                                 {
-                                    CheckErrorFlags = CheckErrorFlags | (int)ErrorNumber.SurfaceNotUnfiltered;
+                                    CheckErrorFlags = CheckErrorFlags | (int)CheckAquire_ErrorBits.OutputProfile;
                                 }
                             }
                             else if (Setup.ScanMode == GoMode.Surface)
                             {
                                 if (TestSurfaceDataSource <= 0)
                                 {
-                                    CheckErrorFlags = CheckErrorFlags | (int)ErrorNumber.Resampled;
+                                    CheckErrorFlags = CheckErrorFlags | (int)CheckAquire_ErrorBits.OutputSurface;
                                 }
                             }
                         }
@@ -1967,7 +1970,7 @@ namespace MMTransfer
                     //Check trigger settings
                     if(Setup.TriggerSource != GoTriggerSource.Software)
                     {
-                        CheckWarningFlags = CheckWarningFlags | (int)WarningNumber.TriggerSource;
+                        CheckWarningFlags = CheckWarningFlags | (int)CheckAquire_WarningBits.TriggerSourceG3Software;
                     }
                 }            
             }

@@ -55,7 +55,7 @@ namespace MMTransfer
 
             try
             {
-                if (eLogLevel == LogLevel.Info)
+                if (eLogLevel == LogLevel.Message)
                 {
                     stRet = MMTransfer.Ressources.General.Information;
                 }
