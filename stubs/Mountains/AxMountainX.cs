@@ -183,7 +183,7 @@ namespace AxmountainsLib
             }
             double[] arrValid = m_Document.Measured().SelectMany(s => s.ValidPoints()).ToArray();
             Text.Append("Valid points: " + arrValid.Length + "\r\n");
-            Text.Append(Range(arrValid).TrimStart(','));
+            Text.Append("Valid values:" + Range(arrValid).Substring(1));
             return Text.ToString();
         }
 

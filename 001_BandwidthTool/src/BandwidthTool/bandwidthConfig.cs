@@ -426,7 +426,7 @@ namespace BandwidthTool
                 string setRate = "/variables.cgi?set=TransmitLimit'&'value=";
                 string rateAsString = rate.ToString();
                 string args = "";
-                args = invokeWeb + txt_IP.Text + ':' + txt_accelWebPort.Text + setRate + rateAsString;
+                args = invokeWeb + txt_IP.Text + ':' + txt_accelWebPort.Text + setRate + rateAsString + "\"";
                 new Process
                 {
                     StartInfo = new ProcessStartInfo

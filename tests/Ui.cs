@@ -1,0 +1,128 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MMTransfer.Tests
+{
+    /// <summary>
+    /// One UI thread with a message loop for all tests, as the program has; tests run their
+    /// window code on it and wait for the state machine from the test thread.
+    /// </summary>
+    public static class Ui
+    {
+        private static Control s_Marshal;
+
+        static Ui()
+        {
+            ManualResetEvent Ready = new ManualResetEvent(false);
+            Thread UiThread = new Thread(() =>
+            {
+                s_Marshal = new Control();
+                s_Marshal.CreateControl();
+                IntPtr Handle = s_Marshal.Handle;
+                Ready.Set();
+                Application.Run();
+            });
+            UiThread.IsBackground = true;
+            UiThread.SetApartmentState(ApartmentState.STA);
+            UiThread.Start();
+            Ready.WaitOne();
+        }
+
+        public static T Run<T>(Func<T> Action)
+        {
+            return (T)s_Marshal.Invoke(Action);
+        }
+
+        public static void Run(Action Action)
+        {
+            s_Marshal.Invoke(Action);
+        }
+
+        public static void Post(Action Action)
+        {
+            s_Marshal.BeginInvoke(Action);
+        }
+
+        public static bool WaitFor(Func<bool> Condition, int iTimeOutMS = 15000)
+        {
+            DateTime dtEnd = DateTime.Now.AddMilliseconds(iTimeOutMS);
+            while (DateTime.Now < dtEnd)
+            {
+                if (Run(Condition))
+                {
+                    return true;
+                }
+                Thread.Sleep(50);
+            }
+            return false;
+        }
+
+        public static T Find<T>(Control Root, string stName) where T : Control
+        {
+            return (T)Root.Controls.Find(stName, true).First();
+        }
+
+        public static Form OpenModal(Func<Form, bool> Match)
+        {
+            return Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name != "MainForm" && f.GetType().Name != "bandwidthConfig" && f.Visible && Match(f));
+        }
+
+        /// <summary>
+        /// Waits for a message box (on any thread), closes it and returns its text.
+        /// </summary>
+        public static string CloseMessageBox(int iTimeOutMS = 15000)
+        {
+            FieldInfo TextField = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic).GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+            Form Box = null;
+            if (!WaitFor(() => (Box = OpenModal(f => f.GetType().Name == "MessageBoxForm")) != null, iTimeOutMS))
+            {
+                return null;
+            }
+            string stText = (string)TextField.GetValue(Box);
+            Box.Invoke((Action)(() => Box.Close()));
+            WaitFor(() => !Box.Visible);
+            return stText;
+        }
+
+        /// <summary>
+        /// Answers the open file dialog: saves to stFileName, or cancels when it is null.
+        /// </summary>
+        public static bool AnswerFileDialog(string stFileName, int iTimeOutMS = 15000)
+        {
+            Form Dialog = null;
+            if (!WaitFor(() => (Dialog = OpenModal(f => f.Controls.Find("", true).Length >= 0 && Descendants(f).OfType<ComboBox>().Any())) != null, iTimeOutMS))
+            {
+                return false;
+            }
+            Dialog.Invoke((Action)(() =>
+            {
+                Button[] arrButtons = Descendants(Dialog).OfType<Button>().ToArray();
+                if (stFileName == null)
+                {
+                    arrButtons.First(b => b.Text == "Cancel").PerformClick();
+                    return;
+                }
+                Descendants(Dialog).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = stFileName;
+                arrButtons.First(b => b.Text == "Save").PerformClick();
+            }));
+            return WaitFor(() => !Dialog.Visible);
+        }
+
+        private static System.Collections.Generic.IEnumerable<Control> Descendants(Control Root)
+        {
+            foreach (Control Child in Root.Controls)
+            {
+                yield return Child;
+                foreach (Control Grandchild in Descendants(Child))
+                {
+                    yield return Grandchild;
+                }
+            }
+        }
+    }
+}
