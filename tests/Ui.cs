@@ -14,16 +14,20 @@ namespace MMTransfer.Tests
     /// </summary>
     public static class Ui
     {
-        private static Control s_Marshal;
+        private static readonly Lazy<Control> s_Marshal = new Lazy<Control>(Start);
 
-        static Ui()
+        /// <summary>
+        /// Started on first use, outside a type initializer, which the UI thread would wait for.
+        /// </summary>
+        private static Control Start()
         {
+            Control Marshal = null;
             ManualResetEvent Ready = new ManualResetEvent(false);
             Thread UiThread = new Thread(() =>
             {
-                s_Marshal = new Control();
-                s_Marshal.CreateControl();
-                IntPtr Handle = s_Marshal.Handle;
+                Marshal = new Control();
+                Marshal.CreateControl();
+                IntPtr Handle = Marshal.Handle;
                 Ready.Set();
                 Application.Run();
             });
@@ -31,21 +35,22 @@ namespace MMTransfer.Tests
             UiThread.SetApartmentState(ApartmentState.STA);
             UiThread.Start();
             Ready.WaitOne();
+            return Marshal;
         }
 
         public static T Run<T>(Func<T> Action)
         {
-            return (T)s_Marshal.Invoke(Action);
+            return (T)s_Marshal.Value.Invoke(Action);
         }
 
         public static void Run(Action Action)
         {
-            s_Marshal.Invoke(Action);
+            s_Marshal.Value.Invoke(Action);
         }
 
         public static void Post(Action Action)
         {
-            s_Marshal.BeginInvoke(Action);
+            s_Marshal.Value.BeginInvoke(Action);
         }
 
         public static bool WaitFor(Func<bool> Condition, int iTimeOutMS = 15000)
