@@ -100,7 +100,7 @@ namespace MMTransfer.Tests
         public static bool AnswerFileDialog(string stFileName, int iTimeOutMS = 15000)
         {
             Form Dialog = null;
-            if (!WaitFor(() => (Dialog = OpenModal(f => f.Controls.Find("", true).Length >= 0 && Descendants(f).OfType<ComboBox>().Any())) != null, iTimeOutMS))
+            if (!WaitFor(() => (Dialog = OpenModal(f => Descendants(f).OfType<ComboBox>().Any())) != null, iTimeOutMS))
             {
                 return false;
             }
