@@ -47,6 +47,7 @@ namespace MMTransfer.Tests
                     Assert.Contains("Size: 3 x 2", stShown);
                     Assert.Contains("Valid points: 5", stShown);
                     Assert.Contains("lowest -7, highest 40", stShown);
+                    Assert.StartsWith("Surface ", stTitle);
                     Assert.Contains("Title: " + stTitle, stShown);
                     Assert.True(MMap.UnsavedDocument);
 
