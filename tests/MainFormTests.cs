@@ -41,7 +41,10 @@ namespace MMTransfer.Tests
             }
         }
 
-        private MainForm Open()
+        /// <summary>
+        /// Creates and shows the main window as Program does, without waiting for its start-up.
+        /// </summary>
+        private void Start()
         {
             m_Form = Ui.Run(() =>
             {
@@ -49,6 +52,11 @@ namespace MMTransfer.Tests
                 Form.Show();
                 return Form;
             });
+        }
+
+        private MainForm Open()
+        {
+            Start();
             Assert.True(Ui.WaitFor(() => State == AppState.Idle_WaitForFinishingUpdateList && Get<ListBox>("listBoxSensors").Items.Count > 0), Log);
             return m_Form;
         }
@@ -120,12 +128,7 @@ namespace MMTransfer.Tests
             using (Process Other = Process.Start(new ProcessStartInfo("sleep", "30") { UseShellExecute = false }))
             {
                 File.WriteAllText(Path.Combine(s_stDataDir, "MMTransfer.pid"), Other.Id.ToString());
-                m_Form = Ui.Run(() =>
-                {
-                    MainForm Form = new MainForm();
-                    Form.Show();
-                    return Form;
-                });
+                Start();
                 Assert.Equal(General.ProgInstanceCheck, Ui.CloseMessageBox());
                 Assert.True(Ui.WaitFor(() => m_Form.IsDisposed));
                 Other.Kill();
