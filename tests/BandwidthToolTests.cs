@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using BandwidthTool;
 using Lmi3d.GoSdk;
@@ -73,11 +74,12 @@ namespace MMTransfer.Tests
             Assert.True(Ui.WaitFor(() => !Get<Button>("btn_connect").Enabled));
         }
 
-        private GoState SensorState(uint Id)
+        /// <summary>
+        /// The state of the sensor as the tool's own connection sees it.
+        /// </summary>
+        private GoState SensorState()
         {
-            GoSystem System = new GoSystem();
-            System.Refresh();
-            return System.FindSensorById(Id).State;
+            return ((GoSensor)typeof(bandwidthConfig).GetField("sensor", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(m_Tool)).State;
         }
 
         private void Start()
@@ -101,7 +103,7 @@ namespace MMTransfer.Tests
 
             Click("btn_disconnect");
             Assert.True(Ui.WaitFor(() => Get<Button>("btn_connect").Enabled && !Get<Button>("btn_start").Enabled && !Get<Button>("btn_disconnect").Enabled));
-            Assert.Equal(GoState.Online, SensorState(Sensors.Surface));
+            Assert.Equal(GoState.Online, SensorState());
 
             Connect(Sensors.Profile);
             Assert.Equal("127.0.0.1", Text("txt_IP"));
@@ -122,12 +124,27 @@ namespace MMTransfer.Tests
         }
 
         [Fact]
-        public void B3_EthernetRateFollowsTheIndicator()
+        public void B3_EthernetRateFollowsTheIndicatorOfItsOwnSensor()
         {
-            Connect(Sensors.Surface);
-            Assert.True(Ui.WaitFor(() => Get<TextBox>("txt_ethernetRate").Text == "10.00"));
-            Sensors.Set(Sensors.Surface, "health", "21000:0,21004:2500000");
-            Assert.True(Ui.WaitFor(() => Get<TextBox>("txt_ethernetRate").Text == "20.00"));
+            // The main window's SDK connects every listed sensor, so the profile sensor at
+            // 30 Mbps too; the tool hears only the sensor that it connected.
+            Gocator_SDK SDK = new Gocator_SDK();
+            Gocator_SDK.SDKInstance = SDK;
+            try
+            {
+                Assert.True(SDK.Initialize(), SDK.GetLastErrorString());
+                Connect(Sensors.Surface);
+                Assert.True(Ui.WaitFor(() => Get<TextBox>("txt_ethernetRate").Text == "10.00"));
+                Sensors.Set(Sensors.Surface, "health", "21000:0,21004:2500000");
+                Assert.True(Ui.WaitFor(() => Get<TextBox>("txt_ethernetRate").Text == "20.00"));
+                // Two more health rounds of both sensors.
+                System.Threading.Thread.Sleep(2500);
+                Assert.Equal("20.00", Text("txt_ethernetRate"));
+            }
+            finally
+            {
+                SDK.Deinitialize();
+            }
         }
 
         [Fact]
@@ -146,10 +163,10 @@ namespace MMTransfer.Tests
             Connect(Sensors.Profile);
             Start();
             Assert.StartsWith("Starting to configure. Framerate - 100 Transmitrate - 100", Text("txt_output"));
-            Assert.Equal(GoState.Running, SensorState(Sensors.Profile));
+            Assert.Equal(GoState.Running, SensorState());
             Click("btn_stop");
             Assert.True(Ui.WaitFor(() => Get<Button>("btn_start").Enabled));
-            Assert.Equal(GoState.Ready, SensorState(Sensors.Profile));
+            Assert.Equal(GoState.Ready, SensorState());
         }
 
         [Fact]
@@ -191,7 +208,7 @@ namespace MMTransfer.Tests
                 Sensors.Set(Sensors.Profile, "health", Drop.Item1 + ":9");
                 Assert.StartsWith(Drop.Item2, Ui.CloseMessageBox());
                 Assert.True(Ui.WaitFor(() => Get<Button>("btn_start").Enabled));
-                Assert.Equal(GoState.Ready, SensorState(Sensors.Profile));
+                Assert.Equal(GoState.Ready, SensorState());
             }
         }
 

@@ -253,9 +253,13 @@ namespace MMTransfer.Tests
             Snapshot();
             Assert.Contains(General.TimeOutReceive, Log);
             Assert.False(Gocator_SDK.GetNextImage);
+            // The device's state, as a connection of another system sees it.
             GoSystem System = new GoSystem();
             System.Refresh();
-            Assert.Equal(GoState.Ready, System.FindSensorById(Sensors.Profile).State);
+            GoSensor Sensor = System.FindSensorById(Sensors.Profile);
+            Sensor.Connect();
+            Assert.Equal(GoState.Ready, Sensor.State);
+            Sensor.Disconnect();
         }
 
         [Fact]

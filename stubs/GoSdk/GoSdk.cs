@@ -127,8 +127,8 @@ namespace Lmi3d.GoSdk
         /// </summary>
         public double FrameRate
         {
-            get { return m_Sensor.m_dFrameRate > 0 ? m_Sensor.m_dFrameRate : Config.Number("framerate"); }
-            set { m_Sensor.m_dFrameRate = value; }
+            get { return m_Sensor.m_Device.m_dFrameRate > 0 ? m_Sensor.m_Device.m_dFrameRate : Config.Number("framerate"); }
+            set { m_Sensor.m_Device.m_dFrameRate = value; }
         }
 
         public double GetActiveAreaWidthLimitMax(GoRole Role)
@@ -170,7 +170,8 @@ namespace Lmi3d.GoSdk
     {
         public delegate void DataFx(KObject data);
 
-        // Sensors are shared by every GoSystem of the process, as they are one set of devices.
+        // Each GoSystem has its own sensor objects and connections; the sensor's device state is
+        // held by the first object made for its id, which s_Sensors keeps.
         private static readonly object s_Lock = new object();
         private static readonly Dictionary<uint, GoSensor> s_Sensors = new Dictionary<uint, GoSensor>();
         private static readonly List<GoSystem> s_Systems = new List<GoSystem>();
@@ -213,13 +214,15 @@ namespace Lmi3d.GoSdk
             {
                 foreach (SensorConfig Config in SensorFile.Read())
                 {
-                    GoSensor Sensor;
-                    if (!s_Sensors.TryGetValue(Config.Id, out Sensor))
+                    GoSensor Sensor = m_Sensors.FirstOrDefault(s => s.Id == Config.Id);
+                    if (Sensor == null)
                     {
-                        Sensor = new GoSensor();
-                        s_Sensors[Config.Id] = Sensor;
+                        GoSensor Device;
+                        s_Sensors.TryGetValue(Config.Id, out Device);
+                        Sensor = new GoSensor(Device);
+                        s_Sensors[Config.Id] = Sensor.m_Device;
                     }
-                    Sensor.m_Config = Config;
+                    Sensor.m_Config = Sensor.m_Device.m_Config = Config;
                     Sensors.Add(Sensor);
                 }
                 m_Sensors = Sensors;
@@ -277,22 +280,32 @@ namespace Lmi3d.GoSdk
             }
         }
 
-        internal static void SendData(GoSensor Sensor, GoDataSet DataSet)
+        /// <summary>
+        /// A device's frame goes to each object connected to it, and to that object's system.
+        /// </summary>
+        internal static void SendData(GoSensor Device, GoDataSet DataSet)
         {
-            foreach (GoSystem System in Systems(Sensor))
+            foreach (GoSystem System in Systems())
             {
-                if (System.m_bDataEnabled && System.m_DataFx != null)
+                foreach (GoSensor Sensor in System.m_Sensors.Where(s => s.m_Device == Device && s.IsConnected()))
                 {
-                    Call(() => System.m_DataFx(DataSet));
+                    if (Sensor.m_bDataEnabled && Sensor.m_DataFx != null)
+                    {
+                        Call(() => Sensor.m_DataFx(DataSet));
+                    }
+                    if (System.m_bDataEnabled && System.m_DataFx != null)
+                    {
+                        Call(() => System.m_DataFx(DataSet));
+                    }
                 }
             }
         }
 
-        private static List<GoSystem> Systems(GoSensor Sensor)
+        private static List<GoSystem> Systems()
         {
             lock (s_Lock)
             {
-                return s_Systems.Where(s => s.m_Sensors.Contains(Sensor)).ToList();
+                return s_Systems.ToList();
             }
         }
 
@@ -312,8 +325,8 @@ namespace Lmi3d.GoSdk
         }
 
         /// <summary>
-        /// About once a second, each connected sensor sends the health indicators that the sensor
-        /// file gives at that moment.
+        /// About once a second, each sensor sends the health indicators that the sensor file gives
+        /// at that moment to each system that it is connected through.
         /// </summary>
         private static void HealthLoop()
         {
@@ -330,12 +343,8 @@ namespace Lmi3d.GoSdk
                     Console.Error.WriteLine("GoSdk stand-in: sensor file: " + e.Message);
                     continue;
                 }
-                List<GoSensor> Sensors;
-                lock (s_Lock)
-                {
-                    Sensors = s_Sensors.Values.Where(s => s.IsConnected()).ToList();
-                }
-                foreach (GoSensor Sensor in Sensors)
+                foreach (GoSystem System in Systems())
+                foreach (GoSensor Sensor in System.m_Sensors.Where(s => s.IsConnected()))
                 {
                     SensorConfig Config = Configs.FirstOrDefault(c => c.Id == Sensor.Id);
                     if (Config == null)
@@ -346,12 +355,9 @@ namespace Lmi3d.GoSdk
                     Msg.m_Indicators.AddRange(Config.Health());
                     GoDataSet DataSet = new GoDataSet { SenderId = Sensor.Id };
                     DataSet.m_Messages.Add(Msg);
-                    foreach (GoSystem System in Systems(Sensor))
+                    if (System.m_HealthFx != null)
                     {
-                        if (System.m_HealthFx != null)
-                        {
-                            Call(() => System.m_HealthFx(DataSet));
-                        }
+                        Call(() => System.m_HealthFx(DataSet));
                     }
                 }
             }
@@ -363,19 +369,25 @@ namespace Lmi3d.GoSdk
         public delegate void DataFx(GoDataSet data);
 
         internal SensorConfig m_Config;
+        // The object that holds the device's state (frame rate, state, runs, web interface,
+        // accelerator), shared by the objects of every system; the first one holds its own.
+        internal readonly GoSensor m_Device;
+        private int m_iConnections;
+        private bool m_bConnected;
         internal double m_dFrameRate;
         private readonly object m_Lock = new object();
         private GoState m_State = GoState.Online;
-        private bool m_bDataEnabled;
-        private DataFx m_DataFx;
+        internal bool m_bDataEnabled;
+        internal DataFx m_DataFx;
         private int m_iRun;
         private SemaphoreSlim m_Triggers;
         private ulong m_iFrameIndex;
         private TcpListener m_WebListener;
         internal GoAccelerator m_Accelerator;
 
-        internal GoSensor()
+        internal GoSensor(GoSensor Device)
         {
+            m_Device = Device ?? this;
         }
 
         public uint Id { get { return m_Config.Id; } }
@@ -396,7 +408,7 @@ namespace Lmi3d.GoSdk
         {
             get
             {
-                bool bActive = m_Config.Flag("accelerator") || (m_Accelerator != null && m_Accelerator.IsRunning);
+                bool bActive = m_Config.Flag("accelerator") || (m_Device.m_Accelerator != null && m_Device.m_Accelerator.IsRunning);
                 return bActive ? GoAcceleratorState.ACCELERATION_ACTIVE : GoAcceleratorState.ACCELERATION_INACTIVE;
             }
         }
@@ -404,15 +416,15 @@ namespace Lmi3d.GoSdk
         private int WebPort { get { return (int)m_Config.Number("webport"); } }
 
         /// <summary>
-        /// Until it is connected, a sensor shows the state that the file gives it.
+        /// Until it is connected through this system, a sensor shows the state that the file gives it.
         /// </summary>
         public GoState State
         {
             get
             {
-                lock (m_Lock)
+                lock (m_Device.m_Lock)
                 {
-                    return m_State == GoState.Online ? m_Config.Enum("state", GoState.Online) : m_State;
+                    return m_bConnected ? m_Device.m_State : m_Config.Enum("state", GoState.Online);
                 }
             }
         }
@@ -445,11 +457,15 @@ namespace Lmi3d.GoSdk
             return State == GoState.Ready || State == GoState.Running;
         }
 
+        /// <summary>
+        /// The device goes Ready and opens its web interface on its first connection; it goes
+        /// Online again when its last connection ends.
+        /// </summary>
         public void Connect()
         {
-            lock (m_Lock)
+            lock (m_Device.m_Lock)
             {
-                if (m_State != GoState.Online)
+                if (m_bConnected)
                 {
                     return;
                 }
@@ -457,21 +473,35 @@ namespace Lmi3d.GoSdk
                 {
                     throw new KException(KStatus.ErrorState, "Sensor " + Id + " is not online.");
                 }
-                m_State = GoState.Ready;
-                StartWebInterface();
+                m_bConnected = true;
+                if (m_Device.m_iConnections++ > 0)
+                {
+                    return;
+                }
+                m_Device.m_State = GoState.Ready;
+                m_Device.StartWebInterface();
             }
         }
 
         public void Disconnect()
         {
-            lock (m_Lock)
+            lock (m_Device.m_Lock)
             {
-                m_iRun++;
-                m_State = GoState.Online;
-                if (m_WebListener != null)
+                if (!m_bConnected)
                 {
-                    m_WebListener.Stop();
-                    m_WebListener = null;
+                    return;
+                }
+                m_bConnected = false;
+                if (--m_Device.m_iConnections > 0)
+                {
+                    return;
+                }
+                m_Device.m_iRun++;
+                m_Device.m_State = GoState.Online;
+                if (m_Device.m_WebListener != null)
+                {
+                    m_Device.m_WebListener.Stop();
+                    m_Device.m_WebListener = null;
                 }
             }
         }
@@ -505,6 +535,11 @@ namespace Lmi3d.GoSdk
         /// </summary>
         public void Start()
         {
+            if (m_Device != this)
+            {
+                m_Device.Start();
+                return;
+            }
             lock (m_Lock)
             {
                 if (m_State != GoState.Ready && m_State != GoState.Running)
@@ -524,6 +559,11 @@ namespace Lmi3d.GoSdk
         /// </summary>
         public void Stop()
         {
+            if (m_Device != this)
+            {
+                m_Device.Stop();
+                return;
+            }
             lock (m_Lock)
             {
                 if (m_State == GoState.Running)
@@ -536,6 +576,11 @@ namespace Lmi3d.GoSdk
 
         public void Trigger()
         {
+            if (m_Device != this)
+            {
+                m_Device.Trigger();
+                return;
+            }
             lock (m_Lock)
             {
                 if (m_State == GoState.Running)
@@ -572,12 +617,7 @@ namespace Lmi3d.GoSdk
                 {
                     return;
                 }
-                GoDataSet DataSet = MakeFrame(dFrameRate);
-                if (m_bDataEnabled && m_DataFx != null)
-                {
-                    GoSystem.Call(() => m_DataFx(DataSet));
-                }
-                GoSystem.SendData(this, DataSet);
+                GoSystem.SendData(this, MakeFrame(dFrameRate));
             }
         }
 
@@ -707,14 +747,14 @@ namespace Lmi3d.GoSdk
         public void Attach(GoSensor Sensor)
         {
             m_Attached.Add(Sensor);
-            Sensor.m_Accelerator = this;
+            Sensor.m_Device.m_Accelerator = this;
             Sensor.GoOnline();
         }
 
         public void Detach(GoSensor Sensor)
         {
             m_Attached.Remove(Sensor);
-            Sensor.m_Accelerator = null;
+            Sensor.m_Device.m_Accelerator = null;
         }
 
         public bool IsAttached(GoSensor Sensor)
