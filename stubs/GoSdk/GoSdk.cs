@@ -511,7 +511,7 @@ namespace Lmi3d.GoSdk
             SensorConfig Config = SensorFile.Read().FirstOrDefault(c => c.Id == Id);
             if (Config != null)
             {
-                m_Config = Config;
+                m_Config = m_Device.m_Config = Config;
             }
         }
 
