@@ -23,7 +23,6 @@ namespace MMTransfer.Tests
         {
             Sensors.UseSample();
             Globals.tRate = 100;
-            Globals.configOption = 0;
             // A frame rate that a run lowered stays set on the sensor; each test starts anew.
             GoSystem System = new GoSystem();
             System.Refresh();
@@ -172,7 +171,12 @@ namespace MMTransfer.Tests
         [Fact]
         public void B6_ProcessingDropsLowerTheTransmitLimitThenTheFrameRate()
         {
+            // The box ticked and unticked again before connecting: the frame rate is reduced.
+            Ui.Run(() => Get<CheckBox>("checkBox_TransmitOnly").Checked = true);
+            Ui.Run(() => Get<CheckBox>("checkBox_TransmitOnly").Checked = false);
             Connect(Sensors.Profile);
+            Assert.True(Ui.Run(() => Get<TextBox>("txt_framerateReduction").Enabled));
+            Ui.Run(() => Get<TextBox>("txt_framerateReduction").Text = "10");
             Start();
             Sensors.Set(Sensors.Profile, "health", "21000:10");
             Assert.True(Printed("TransmitLimit=90"));

@@ -84,6 +84,8 @@ namespace BandwidthTool
             checkBoxAccelerator.Enabled = true;
 
             txt_framerateReduction.Enabled = false;
+            // Globals outlives the window; a new window's unticked box means frame-rate reduction.
+            Globals.configOption = 0;
             txt_IP.Enabled = false;
             txt_accelWebPort.Enabled = false;
             txt_theoBandwidth.Enabled = false;
@@ -412,10 +414,14 @@ namespace BandwidthTool
             try
             {
                 sensor.Stop();
+                // Runs on the health callback thread during a run, so the controls are read on the
+                // UI thread.
+                string ipText = (string)txt_IP.Invoke((Func<string>)(() => txt_IP.Text));
+                string webPortText = (string)txt_accelWebPort.Invoke((Func<string>)(() => txt_accelWebPort.Text));
                 IPAddress parsedAddress;
                 // An empty port text passes the digit check, since All is true when there are no
                 // characters.
-                if (!IPAddress.TryParse(txt_IP.Text, out parsedAddress) || !txt_accelWebPort.Text.All(char.IsDigit))
+                if (!IPAddress.TryParse(ipText, out parsedAddress) || !webPortText.All(char.IsDigit))
                 {
                     MessageBox.Show("Invalid sensor address or web port.");
                     return;
@@ -426,8 +432,9 @@ namespace BandwidthTool
                 string setRate = "/variables.cgi?set=TransmitLimit'&'value=";
                 string rateAsString = rate.ToString();
                 string args = "";
-                args = invokeWeb + txt_IP.Text + ':' + txt_accelWebPort.Text + setRate + rateAsString + "\"";
-                new Process
+                args = invokeWeb + ipText + ':' + webPortText + setRate + rateAsString + "\"";
+                // Disposing releases the process handle only; PowerShell runs on by itself.
+                using (Process process = new Process
                 {
                     StartInfo = new ProcessStartInfo
                     {
@@ -435,7 +442,10 @@ namespace BandwidthTool
                         Arguments = args,
                         WindowStyle = ProcessWindowStyle.Hidden
                     }
-                }.Start();
+                })
+                {
+                    process.Start();
+                }
             }
             catch (Exception exception)
             {
@@ -591,11 +601,11 @@ namespace BandwidthTool
         private void checkBox_TransmitOnly_CheckedChanged(object sender, EventArgs e)
         {
            
-            // configOption is 0 only when the box is unchecked while a sensor is connected
-            // (Connect disabled). Every other case sets 1 and forces the reduction to "0".
-            if (checkBox_TransmitOnly.Checked == false && btn_connect.Enabled == false)
+            // configOption follows the box, connected or not. The reduction field is editable
+            // only while a sensor is connected (Connect disabled); Connect enables it otherwise.
+            if (checkBox_TransmitOnly.Checked == false)
             {
-                txt_framerateReduction.Enabled = true;
+                txt_framerateReduction.Enabled = btn_connect.Enabled == false;
                 Globals.configOption = 0;
             }
 
