@@ -61,6 +61,17 @@ namespace MMTransfer.Tests
         }
 
         [Fact]
+        public void AListSearchIsUnfinishedRightAfterItsStart()
+        {
+            Assert.True(m_SDK.Initialize(), m_SDK.GetLastErrorString());
+            Assert.True(m_SDK.UpdateSensorList_Thread_Start());
+            bool bFinished;
+            m_SDK.UpdateSensorList_Thread_Finished(out bFinished);
+            Assert.False(bFinished);
+            Assert.True(Ui.WaitFor(() => m_SDK.UpdateSensorList_Thread_Finished(out bFinished) && bFinished));
+        }
+
+        [Fact]
         public void SnapshotOfTheSurfaceSensorFillsTheTransferData()
         {
             InitializeAndConnect(Sensors.Surface);

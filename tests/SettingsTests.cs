@@ -67,6 +67,24 @@ namespace MMTransfer.Tests
         }
 
         [Fact]
+        public void DeleteKeyTakesOnlyItsOwnKeyAndLeavesAnEmptyFileAlone()
+        {
+            CIniFile Ini = NewIni();
+            Ini.WriteString("First", "PortB", "1");
+            Ini.WriteString("First", "Port", "2");
+            Ini.DeleteKey("First", "Port");
+            Assert.Equal("gone", Ini.ReadString("First", "Port", "gone"));
+            Assert.Equal("1", Ini.ReadString("First", "PortB", ""));
+
+            string stEmpty = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".ini");
+            File.WriteAllBytes(stEmpty, new byte[0]);
+            CIniFile Empty = new CIniFile(stEmpty);
+            Empty.DeleteKey("First", "Port");
+            Empty.EraseSection("First");
+            Assert.Equal(0, new FileInfo(stEmpty).Length);
+        }
+
+        [Fact]
         public void AppSettingsAreClampedOnReadAndKeptAcrossWrites()
         {
             string stIni = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "EVDARIA Technologies", "MMTransfer", "Settings.ini");

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.IO;
+using System.Text;
 using mountainsLib;
 
 
@@ -73,10 +74,8 @@ namespace MMTransfer
             // The API returns the number of characters copied, excluding the terminating null, so
             // only that many bytes are read.
             uint nSize = ReadString(stSec, stKey, stDefault, m_byBuffer, 65535, m_stFileName);
-            String stValue = "";
-            for (uint i = 0; i < nSize && i < 65535; i++)
-                stValue += ((char)m_byBuffer[i]).ToString();
-            return stValue;
+            // The bytes are in the system's ANSI code page, which Encoding.Default decodes.
+            return Encoding.Default.GetString(m_byBuffer, 0, (int)Math.Min(nSize, 65535));
         }
 
         public double ReadFloat(String stSec, String stKey, double dDefault)
@@ -198,13 +197,15 @@ namespace MMTransfer
                 //clear last data.
                 stItemList.Clear();
                 String stKey = "";
+                // The values are in the system's ANSI code page, as in ReadString.
+                String stText = Encoding.Default.GetString(byBuffer, 0, (int)Math.Min(nReturn, nSize));
                 // The API returns entries separated by null bytes, each "key=value"; each null
                 // ends one entry.
-                for (uint i = 0; i < nReturn && i < nSize; i++)
+                for (int i = 0; i < stText.Length; i++)
                 {
-                    if (byBuffer[i] != 0)
+                    if (stText[i] != '\0')
                     {
-                        stKey += ((char)byBuffer[i]).ToString();
+                        stKey += stText[i].ToString();
                         continue;
                     }
                     else
@@ -542,7 +543,8 @@ namespace MMTransfer
         /// <returns>Section position from the index of file</returns>
         private unsafe int GetSection(byte[] byBuffer, String stSec, bool bAfter)
         {
-            if (byBuffer == null || stSec == "")
+            // An empty file has no first byte to fix and no section.
+            if (byBuffer == null || byBuffer.Length == 0 || stSec == "")
             {
                 return -1;
             }
@@ -613,9 +615,9 @@ namespace MMTransfer
                 {
                     int nLength = byBuffer.Length - i;
                     String line = GetLine(pbyPos, ref nLength);
-                    // Matches by prefix of the whitespace-stripped line, so key "Port" also
-                    // matches a line "PortB=1"; the first such line in the section is taken.
-                    if (line.IndexOf(stKey) == 0)
+                    // GetLine strips the blanks before '=', so the key's line begins with "key=";
+                    // a longer key such as "PortB=1" does not match "Port".
+                    if (line.IndexOf(stKey + "=") == 0)
                     {
                         nIndexStart = i;
                         // nIndexStart and nIndexEnd are rewritten to bound just the matched line,

@@ -183,6 +183,8 @@ namespace MMTransfer
                 m_SensorStructList.Clear();
             }
             m_SensorStructList = null;
+            // Without the list the other calls must refuse with NoInit until Initialize.
+            m_bInit = false;
 
             if (m_System != null)
             {
@@ -638,6 +640,7 @@ namespace MMTransfer
             }
             catch (KException KExc)
             {
+                bRet = false;
                 m_SDKLastErrorInfo.m_FuncErrorLast = FuncErrorCode.GocSDK_ConnectExt;
                 m_SDKLastErrorInfo.m_SubErrorLast = SubErrorCode.Exception;
                 m_SDKLastErrorInfo.m_LastError = KExc.Status;
@@ -692,6 +695,7 @@ namespace MMTransfer
             }
             catch (KException KExc)
             {
+                bRet = false;
                 m_SDKLastErrorInfo.m_FuncErrorLast = FuncErrorCode.GocSDK_DisconnectExt;
                 m_SDKLastErrorInfo.m_SubErrorLast = SubErrorCode.Exception;
                 m_SDKLastErrorInfo.m_LastError = KExc.Status;
@@ -823,6 +827,7 @@ namespace MMTransfer
             {
                 Errors.m_FuncErrorLast = FuncErrorCode.GocSDK_UpdateSensorList;
                 Errors.m_SubErrorLast = SubErrorCode.NoInit;
+                SetUpdateSensorListErrors(Errors, bUseThreadErrorInfo);
                 return false;
             }
 
@@ -830,6 +835,7 @@ namespace MMTransfer
             {
                 Errors.m_FuncErrorLast = FuncErrorCode.GocSDK_UpdateSensorList;
                 Errors.m_SubErrorLast = SubErrorCode.ConnectedSensorExists;
+                SetUpdateSensorListErrors(Errors, bUseThreadErrorInfo);
                 return false;
             }
 
@@ -848,8 +854,23 @@ namespace MMTransfer
                 Errors.m_ExceptionMessageLast = KExc.Message; ;
             }
 
+            SetUpdateSensorListErrors(Errors, bUseThreadErrorInfo);
             return bRet;
 
+        }
+
+        // Errors is a struct, so UpdateSensorList fills a copy; this stores it where the caller's
+        // GetLastErrorString or GetLastThreadErrorString reads it.
+        private void SetUpdateSensorListErrors(ErrorInfo Errors, bool bUseThreadErrorInfo)
+        {
+            if (bUseThreadErrorInfo == true)
+            {
+                m_SDKLastErrorInfoThread = Errors;
+            }
+            else
+            {
+                m_SDKLastErrorInfo = Errors;
+            }
         }
 
         public bool StartSensorExt(int iG2xxxProfileCount, out int CheckErrorFlags, out int CheckWarningFlags)

@@ -137,11 +137,16 @@ namespace MMTransfer
             {
                 // Checks only that the viewer's COM class is registered under
                 // HKEY_CLASSES_ROOT\CLSID; a missing CLSID key would throw rather than return
-                // false.
-                if (Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.ClassesRoot, Microsoft.Win32.RegistryView.Default).OpenSubKey(@"CLSID").OpenSubKey(@"{B55C9B36-8A0F-463A-B367-9926963F08F7}") != null)
-                    return true;
-                else
-                    return false;
+                // false. The keys are disposed, so their native handles are closed at once.
+                using (Microsoft.Win32.RegistryKey BaseKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.ClassesRoot, Microsoft.Win32.RegistryView.Default))
+                using (Microsoft.Win32.RegistryKey ClsidKey = BaseKey.OpenSubKey(@"CLSID"))
+                using (Microsoft.Win32.RegistryKey ClassKey = ClsidKey.OpenSubKey(@"{B55C9B36-8A0F-463A-B367-9926963F08F7}"))
+                {
+                    if (ClassKey != null)
+                        return true;
+                    else
+                        return false;
+                }
             }
         }
 
@@ -198,10 +203,16 @@ namespace MMTransfer
             // The viewer opens documents only from files, so the surface goes through a temporary
             // file that is deleted once loaded.
             string sFileName = System.IO.Path.GetTempFileName();
-            mtx.save(sFileName, FileFormat.mfMountains);
-            MountainsControl.LoadStudiable(sFileName, FileFormat.mfMountains, MultiLayerOpeningMode.delNewDocument);
-            // Unlike AddSurfaceWithIntensity, a failing delete here throws to the caller.
-            System.IO.File.Delete(sFileName);
+            try
+            {
+                mtx.save(sFileName, FileFormat.mfMountains);
+                MountainsControl.LoadStudiable(sFileName, FileFormat.mfMountains, MultiLayerOpeningMode.delNewDocument);
+            }
+            finally
+            {
+                // Unlike AddSurfaceWithIntensity, a failing delete here throws to the caller.
+                System.IO.File.Delete(sFileName);
+            }
 
             return true;
         }
@@ -218,16 +229,22 @@ namespace MMTransfer
             IMatrixStudiable studiable = CreateImatrixFromHeightmapWithTexture(Data);
 
             string sFileName = System.IO.Path.GetTempFileName();
-            studiable.save(sFileName, FileFormat.mfMountains);
-
-            MountainsControl.LoadStudiable(sFileName, FileFormat.mfMountains, MultiLayerOpeningMode.delNewDocument);
-            // A failing delete of the temporary file is ignored, so the call still returns true.
             try
             {
-                System.IO.File.Delete(sFileName);
+                studiable.save(sFileName, FileFormat.mfMountains);
+
+                MountainsControl.LoadStudiable(sFileName, FileFormat.mfMountains, MultiLayerOpeningMode.delNewDocument);
             }
-            catch
+            finally
             {
+                // A failing delete of the temporary file is ignored, so the call still returns true.
+                try
+                {
+                    System.IO.File.Delete(sFileName);
+                }
+                catch
+                {
+                }
             }
             return true;
         }
@@ -357,9 +374,15 @@ namespace MMTransfer
             sld.Unlock();
             mask.Unlock();
             string sFileName = System.IO.Path.GetTempFileName();
-            sld.save(sFileName, FileFormat.mfMountains);
-            MountainsControl.LoadStudiable(sFileName, FileFormat.mfMountains, MultiLayerOpeningMode.delNewDocument);
-            System.IO.File.Delete(sFileName);
+            try
+            {
+                sld.save(sFileName, FileFormat.mfMountains);
+                MountainsControl.LoadStudiable(sFileName, FileFormat.mfMountains, MultiLayerOpeningMode.delNewDocument);
+            }
+            finally
+            {
+                System.IO.File.Delete(sFileName);
+            }
 
             return true;
         }
@@ -423,9 +446,15 @@ namespace MMTransfer
             }
             series.Unlock();
             string sFileName = System.IO.Path.GetTempFileName();
-            series.save(sFileName, FileFormat.mfMountains);
-            MountainsControl.LoadStudiable(sFileName, FileFormat.mfMountains, MultiLayerOpeningMode.delNewDocument);
-            System.IO.File.Delete(sFileName);
+            try
+            {
+                series.save(sFileName, FileFormat.mfMountains);
+                MountainsControl.LoadStudiable(sFileName, FileFormat.mfMountains, MultiLayerOpeningMode.delNewDocument);
+            }
+            finally
+            {
+                System.IO.File.Delete(sFileName);
+            }
 
             return true;
         }
