@@ -813,11 +813,13 @@ namespace MMTransfer
 
         public bool UpdateSensorList(out bool ListChanged, bool bUseThreadErrorInfo)
         {
-            ErrorInfo Errors = m_SDKLastErrorInfo;
+            // A reference and not a copy of the struct, so the errors land in the field that
+            // GetLastErrorString or GetLastThreadErrorString reads.
+            ref ErrorInfo Errors = ref m_SDKLastErrorInfo;
 
             if(bUseThreadErrorInfo == true)
             {
-                Errors = m_SDKLastErrorInfoThread;
+                Errors = ref m_SDKLastErrorInfoThread;
             }
 
             ResetLastErrorStruct(out Errors);
@@ -827,7 +829,6 @@ namespace MMTransfer
             {
                 Errors.m_FuncErrorLast = FuncErrorCode.GocSDK_UpdateSensorList;
                 Errors.m_SubErrorLast = SubErrorCode.NoInit;
-                SetUpdateSensorListErrors(Errors, bUseThreadErrorInfo);
                 return false;
             }
 
@@ -835,7 +836,6 @@ namespace MMTransfer
             {
                 Errors.m_FuncErrorLast = FuncErrorCode.GocSDK_UpdateSensorList;
                 Errors.m_SubErrorLast = SubErrorCode.ConnectedSensorExists;
-                SetUpdateSensorListErrors(Errors, bUseThreadErrorInfo);
                 return false;
             }
 
@@ -854,23 +854,8 @@ namespace MMTransfer
                 Errors.m_ExceptionMessageLast = KExc.Message; ;
             }
 
-            SetUpdateSensorListErrors(Errors, bUseThreadErrorInfo);
             return bRet;
 
-        }
-
-        // Errors is a struct, so UpdateSensorList fills a copy; this stores it where the caller's
-        // GetLastErrorString or GetLastThreadErrorString reads it.
-        private void SetUpdateSensorListErrors(ErrorInfo Errors, bool bUseThreadErrorInfo)
-        {
-            if (bUseThreadErrorInfo == true)
-            {
-                m_SDKLastErrorInfoThread = Errors;
-            }
-            else
-            {
-                m_SDKLastErrorInfo = Errors;
-            }
         }
 
         public bool StartSensorExt(int iG2xxxProfileCount, out int CheckErrorFlags, out int CheckWarningFlags)
