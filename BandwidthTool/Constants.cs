@@ -1,8 +1,5 @@
 public class Constants
 {
-    /// <summary>
-    /// Keep equal to the Globals.tRate initial value, which repeats it.
-    /// </summary>
     public const int MaxTransmitRate = 100;
     public const int MinTransmitRate = 20;
     public const int ProcessingDropID = 21000;

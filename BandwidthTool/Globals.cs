@@ -9,10 +9,7 @@ public class Globals
     public static double ethernetRate;
     public static int _ticks;
     public static TimeSpan timeDiff;
-    /// <summary>
-    /// Starts equal to Constants.MaxTransmitRate but is a separate literal.
-    /// </summary>
-    public static int tRate = 100;
+    public static int tRate = Constants.MaxTransmitRate;
     public static Double fRate = 0;
     public static int tRate_Reduction = 10;
     public static double reductionRate = 0;

@@ -65,7 +65,8 @@ namespace BandwidthTool
 
         private void InitGoSDK()
         {
-            // kApi is constructed first, then GoSdk, and both before the GoSystem created below.
+            // KApiLib is constructed first, then GoSdkLib, and both before the GoSystem created
+            // below.
             k.KApiLib.Construct();
             Lmi3d.GoSdk.GoSdkLib.Construct();
 
@@ -225,7 +226,7 @@ namespace BandwidthTool
               (Action)(() => lbl_timeDiff.Text = totalTime.ToString())
               );
             //test is done after 30 minutes
-            if (totalTime >= 1800 && Globals.displayBox == true)
+            if (totalTime >= Constants.CompletionTime && Globals.displayBox == true)
             {
                 btn_stop.Invoke(
               (Action)(() => btn_stop.PerformClick())
@@ -246,12 +247,12 @@ namespace BandwidthTool
                 {
                     GoIndicator indi = healthMsg.Get((int)j);
 
-                    if (indi.id == 21000)
+                    if (indi.id == Constants.ProcessingDropID)
                     {
                         Console.WriteLine(" Indicator[{0}]: Id:{1} Instance:{2} Value{3}", j, indi.id, indi.instance, indi.value);
                     }
                     //if processing drop occurs after collection is complete readjust the framerate and bandwidth
-                    if (indi.id == 21000 && indi.value > 5 && sensor.State == GoSensorState.SENSOR_RUNNING && Globals.complete == false)
+                    if (indi.id == Constants.ProcessingDropID && indi.value > Constants.Drop_Limit && sensor.State == GoSensorState.SENSOR_RUNNING && Globals.complete == false)
                     {
                         Globals.complete = true;
 
@@ -264,10 +265,10 @@ namespace BandwidthTool
                     }
                     //if ethernet drop occurs during collection stop and quit, can't fix during collection
                     //lower bandwidth than theoretical is being sent, network issue
-                    if (indi.id == 21005)
+                    if (indi.id == Constants.EtherntDropID)
                     {
                         Globals.ethernetDrops = (uint)indi.value;
-                        if (indi.value > 5 && sensor.State == GoSensorState.SENSOR_RUNNING && Globals.displayBox == true)
+                        if (indi.value > Constants.Drop_Limit && sensor.State == GoSensorState.SENSOR_RUNNING && Globals.displayBox == true)
                         {
                             // Set before the stop so that a step already in autoConfig does not
                             // start the sensor again.
@@ -283,10 +284,10 @@ namespace BandwidthTool
                     //if trigger drop occurs during collection stop and quit, can't fix during collection
                     //lower trigger drop indicates lower framerate than theoretically should be allowed
                     //if trigger rate ends up too low configuration will not work
-                    if (indi.id == 21010)
+                    if (indi.id == Constants.TriggerDropID)
                     {
                         Globals.triggerDrops = (uint)indi.value;
-                        if (indi.value > 5 && sensor.State == GoSensorState.SENSOR_RUNNING && Globals.displayBox == true)
+                        if (indi.value > Constants.Drop_Limit && sensor.State == GoSensorState.SENSOR_RUNNING && Globals.displayBox == true)
                         {
                             btn_stop.Invoke(
                                 (Action)(() => btn_stop.PerformClick())
@@ -301,7 +302,7 @@ namespace BandwidthTool
                         Globals.ethernetRate = indi.value;
                         // Bytes per second to megabits per second. Example: 12,500,000 bytes/s
                         // shows as 100.
-                        double temp = (Globals.ethernetRate * 8) / 1000000;
+                        double temp = (Globals.ethernetRate * Headers.BYTES_TO_BITS) / Headers.BPS_TO_MBPS;
                         txt_ethernetRate.Invoke(
                         (Action)(() => txt_ethernetRate.Text = String.Format("{0:0.00}", temp))
                         );
@@ -329,7 +330,7 @@ namespace BandwidthTool
                 startingMsg.AppendLine("\n");
 
                 //determine the reduction rate
-                Globals.reductionRate = (double)1 - (double.Parse(txt_framerateReduction.Text) * 0.01);
+                Globals.reductionRate = 1 - (double.Parse(txt_framerateReduction.Text) * 0.01);
 
                 //update the text box
                 txt_output.Invoke(
@@ -459,7 +460,7 @@ namespace BandwidthTool
                 //reset elapsed time global var
                 Globals.start = DateTime.Now;
 
-                if (Globals.tRate >= 20)
+                if (Globals.tRate >= Constants.MinTransmitRate)
                 {
                     // The header is written only when the rate equals 90, which is the first step
                     // down from 100 when the step is 10.
@@ -509,7 +510,7 @@ namespace BandwidthTool
                     txt_output.Invoke(
                     (Action)(() => txt_output.Text += Globals.sb.ToString())
                     );
-                    Globals.tRate = 100;
+                    Globals.tRate = Constants.MaxTransmitRate;
                     Globals.toAdjust = true;
                     setTransmitRate(Globals.tRate);
                     //configure transmit rate only, stop sensor and string builder
@@ -629,7 +630,7 @@ namespace BandwidthTool
         private void btn_reset_Click(object sender, EventArgs e)
         {
             // Sets the sensor's transmit limit back to 100 without starting or stopping a run.
-            Globals.tRate = 100;
+            Globals.tRate = Constants.MaxTransmitRate;
             setTransmitRate(Globals.tRate);
             Globals.sb.Clear();
             Globals.sb.Append("Transmit rate has been reset to 100");
@@ -665,7 +666,7 @@ namespace BandwidthTool
             double spaceCoord = goSetup.GetSpacingIntervalSystemValue(GoRole.MAIN);
 
             //IP and UDP header sizes in bytes
-            double ipAdd =  81 + 16 + 19 + (sensorCount * 52) + (sensorCount * 120);
+            double ipAdd =  81 + 16 + 19 + (sensorCount * Headers.ETHERNET_FRAME_HEADER_SIZE) + (sensorCount * Headers.TCP_HEADER_SIZE);
             // Estimated frame size in bytes: each point is counted as two bytes, plus fixed and
             // per-sensor header bytes. Example: region width 100 per sensor, two sensors and
             // spacing 0.1 give 2000 points and 4000 bytes; ipAdd = 116 + 2 * 172 = 460, so
@@ -674,7 +675,7 @@ namespace BandwidthTool
 
             // Bytes per frame times frames per second times 8, divided by 1,000,000, gives Mbps.
             // Example: 4460 bytes at 1000 Hz is 35.68 Mbps, and 38.18 after the 1.07 factor below.
-            double bandwidth = (dataSize * goSetup.FrameRate * 8 )  / 1000000;
+            double bandwidth = (dataSize * goSetup.FrameRate * Headers.BYTES_TO_BITS )  / Headers.BPS_TO_MBPS;
 
 
             //apply protocol overhead calculation, no sure actual number
