@@ -19,7 +19,7 @@ namespace MMTransfer
         /// <summary>
         /// A value of 0 means no sensor is in use. ConnectExt sets it and DisconnectExt clears it.
         /// </summary>
-        public static Lmi3d.Zen.K32u UsedSensorSerial = (Lmi3d.Zen.K32u)0;  //Used Gocator selection for Connect etc.
+        public static Lmi3d.Zen.K32u UsedSensorSerial = 0;  //Used Gocator selection for Connect etc.
         public static bool GetNextImage = false;        //For the OnData callback. If GetNextImage = true: Store next image set in SDKTransferData
         public static DataSet SDKTransferData = null;   //Used to store data from the OnData callback and for data transfer
 
@@ -91,8 +91,8 @@ namespace MMTransfer
             // The default is one profile per acquisition until StartSensorExt sets a count.
             m_iG2xxxProfileCount = 1;
 
-            m_SDKVersion = global::Lmi3d.Zen.KVersion.Parse("0.0.0.0");
-            m_SDKProtocolVersion = global::Lmi3d.Zen.KVersion.Parse("0.0.0.0");
+            m_SDKVersion = KVersion.Parse("0.0.0.0");
+            m_SDKProtocolVersion = KVersion.Parse("0.0.0.0");
             m_UpdateListThread = null;
             m_bUpdateListThread_Success = false;
             m_bUpdateListThread_ListChanged = false;
@@ -261,7 +261,7 @@ namespace MMTransfer
 
         public bool GetSensorSerial(int iListIndex, out K32u Serial)
         {
-            Serial = (K32u)0;
+            Serial = 0;
             ResetLastError();
 
             if (m_bInit == false)
@@ -757,7 +757,7 @@ namespace MMTransfer
                 m_SDKLastErrorInfoThread.m_FuncErrorLast = FuncErrorCode.GocSDK_UpdateSensorList_Thread_Start;
                 m_SDKLastErrorInfoThread.m_SubErrorLast = SubErrorCode.Exception;
                 m_SDKLastErrorInfoThread.m_LastError = KExc.Status;
-                m_SDKLastErrorInfoThread.m_ExceptionMessageLast = KExc.Message; ;
+                m_SDKLastErrorInfoThread.m_ExceptionMessageLast = KExc.Message;
             }
 
             return bRet;
@@ -851,7 +851,7 @@ namespace MMTransfer
                 Errors.m_FuncErrorLast = FuncErrorCode.GocSDK_UpdateSensorList;
                 Errors.m_SubErrorLast = SubErrorCode.Exception;
                 Errors.m_LastError = KExc.Status;
-                Errors.m_ExceptionMessageLast = KExc.Message; ;
+                Errors.m_ExceptionMessageLast = KExc.Message;
             }
 
             return bRet;
@@ -1020,7 +1020,7 @@ namespace MMTransfer
 
             try
             {
-                IsG2xxx = (Int32)m_SensorStructList[iListIndex].m_Sensor.Family == (Int32)GoFamily.TypeG2xxx;
+                IsG2xxx = m_SensorStructList[iListIndex].m_Sensor.Family == GoFamily.TypeG2xxx;
             }
             catch (KException KExc)
             {
@@ -1437,8 +1437,8 @@ namespace MMTransfer
                                 SimpleSensor.m_Sensor.Disconnect();
                             }
                             //Check whether it is an G2 or G3 sensor - if not, skip the sensor
-                            else if ((Int32)SimpleSensor.m_Sensor.Family != (Int32)GoFamily.TypeG2xxx
-                                && (Int32)SimpleSensor.m_Sensor.Family != (Int32)GoFamily.TypeG3xxx)
+                            else if (SimpleSensor.m_Sensor.Family != GoFamily.TypeG2xxx
+                                && SimpleSensor.m_Sensor.Family != GoFamily.TypeG3xxx)
                             {
                                 bInitCurrentSensor = false;
                                 if (m_OnDataSDKAddLogMessage_Event != null)
@@ -1886,13 +1886,13 @@ namespace MMTransfer
 
                 // This flag is true for sensors of the G3xxx family. All the checks below branch
                 // on it.
-                bool bG2Sensor = ((Int32)m_SensorStructList[ListIndex].m_Sensor.Family == (Int32)GoFamily.TypeG3xxx);
+                bool bG3Sensor = (m_SensorStructList[ListIndex].m_Sensor.Family == GoFamily.TypeG3xxx);
 
                 //Check whether the scanmode supports building a 3D image
                 if (Setup.ScanMode != GoMode.Profile
                     && Setup.ScanMode != GoMode.Surface)
                 {
-                    if (bG2Sensor == true)
+                    if (bG3Sensor == true)
                     {
                         CheckErrorFlags = CheckErrorFlags | (int)CheckAquire_ErrorBits.ScanModeSurface;
                     }
@@ -1931,7 +1931,7 @@ namespace MMTransfer
                 if ((CheckErrorFlags & (int)CheckAquire_ErrorBits.OutputGocator) == 0)
                 {
                     GoEthernet OutEthernetSettings = m_SensorStructList[ListIndex].m_Sensor.Output.GetEthernetAt(0);
-                    if (bG2Sensor == true)
+                    if (bG3Sensor == true)
                     {
                         //Check whether the needed surface data source is output in ethernet
                         if ((CheckErrorFlags & (int)CheckAquire_ErrorBits.ScanModeSurface) == 0)
@@ -1969,9 +1969,9 @@ namespace MMTransfer
                         }
                     }    
                 }               
-                //G2 sensors only runs in the sensor mode (not j50)
+                //G3 sensors only runs in the sensor mode (not j50)
                 //Bugfix V1.0.5.1  Reason: Corruption may occur under certain circumstances. https://lmi3d.zendesk.com/hc/en-us/articles/360024911431-GoSDK-version-3-10-Released?mobile_site=true
-                if (bG2Sensor == true)
+                if (bG3Sensor == true)
                 {
                     //Check trigger settings
                     if(Setup.TriggerSource != GoTriggerSource.Software)
@@ -2002,10 +2002,10 @@ namespace MMTransfer
                 {
                     m_SensorStructList[ListIndex].m_Sensor.Start();
 
-                    //At the moment, G2 sensors can only work in a purely trigger comand driven mode, not in j50 mode. Bugfix V1.0.5.1 (December 2017)
+                    //At the moment, G3 sensors can only work in a purely trigger comand driven mode, not in j50 mode. Bugfix V1.0.5.1 (December 2017)
                     if (m_SensorStructList[ListIndex].m_Sensor.Family == GoFamily.TypeG3xxx && m_SensorStructList[ListIndex].m_Sensor.Setup.TriggerSource == GoTriggerSource.Software)
                     {
-                        //Start sensor with the first sensor trigger, if its a software triggered G2!
+                        //Start sensor with the first sensor trigger, if its a software triggered G3!
                         m_SensorStructList[ListIndex].m_Sensor.Trigger();
                     }
                 }
@@ -2236,7 +2236,7 @@ namespace MMTransfer
                                     // m_iG2xxxProfileCount, which is created on the first stamp
                                     // after ResetData. For example, with a count of 4 the slots
                                     // are 0..3.
-                                    SDKTransferData.arrTimeStamp[SDKTransferData.TimeStampCurrentIndex++] = (double)Stamp.Timestamp / 1024.0;
+                                    SDKTransferData.arrTimeStamp[SDKTransferData.TimeStampCurrentIndex++] = Stamp.Timestamp / 1024.0;
                                     if (SDKInstance.m_OnDataSDKAddLogMessage_Event != null)
                                     {
                                         SDKInstance.m_OnDataSDKAddLogMessage_Event("OnData-Stamp: Frame Index: " + Stamp.FrameIndex.ToString() + ";  Time Stamp = " + Stamp.Timestamp.ToString());
@@ -2386,14 +2386,14 @@ namespace MMTransfer
                                     // This is the start of the current row in the flat arrays,
                                     // equal to row index times width. For example, with profile 3
                                     // and width 640 the row begins at 1920.
-                                    long i2 = SDKTransferData.ProfileCurrentIndex * SDKTransferData.DataWidth;
+                                    long iRowStart = SDKTransferData.ProfileCurrentIndex * SDKTransferData.DataWidth;
                                     for (uint j = 0; j < SDKTransferData.DataWidth; j++)
                                     {
                                         // X is stored as the column index, and the real X position
                                         // follows from XResolutionMM and XOffsetMM. This is why
                                         // ProfileHasEquidistantX is set.
-                                        SDKTransferData.arrProfileX[i2 + j] = (short)j;
-                                        SDKTransferData.arrProfileZ[i2 + j] = (short)arrDepth[j];
+                                        SDKTransferData.arrProfileX[iRowStart + j] = (short)j;
+                                        SDKTransferData.arrProfileZ[iRowStart + j] = arrDepth[j];
                                     }
                                     SDKTransferData.ProfileCurrentIndex++;
                                     //Set profile valid after the last profile is added.
@@ -2486,15 +2486,15 @@ namespace MMTransfer
                 GetNextImage = false;
                 SDKInstance.m_bLockOnDataSensor = false;
             }
-            catch (InvalidCastException KExc)
+            catch (InvalidCastException CastExc)
             {
                 m_SDKLastErrorInfoOnData.m_FuncErrorLast = FuncErrorCode.GocSDK_OnData;
                 m_SDKLastErrorInfoOnData.m_SubErrorLast = SubErrorCode.Exception;
-                m_SDKLastErrorInfoOnData.m_ExceptionMessageLast = KExc.Message;
+                m_SDKLastErrorInfoOnData.m_ExceptionMessageLast = CastExc.Message;
 
                 if (SDKInstance.m_OnDataSDKAddLogMessage_Event != null)
                 {
-                    SDKInstance.m_OnDataSDKAddLogMessage_Event("OnData: " + KExc.Message);
+                    SDKInstance.m_OnDataSDKAddLogMessage_Event("OnData: " + CastExc.Message);
                 }
                 GetNextImage = false;
                 SDKInstance.m_bLockOnDataSensor = false;
