@@ -165,7 +165,7 @@ namespace MMTransfer
             IMatrixStudiable mtx = factory.CreateSurface(iSizeX, iSizeY);
             IMatrixMask mask = mtx.CreateMask();
             // The first timestamp is divided by 1e6, so 2500000 becomes "TimeStamp: 2.5".
-            mtx.comment = "TimeStamp: " + ((double)Data.arrTimeStamp[0] / 1000000.0);
+            mtx.comment = "TimeStamp: " + (Data.arrTimeStamp[0] / 1000000.0);
             mtx.set_AxisSpacingInBaseUnit(AxisType.atAxisX, Data.XResolutionMM);
             mtx.set_AxisSpacingInBaseUnit(AxisType.atAxisY, Data.YResolutionMM);
             mtx.set_AxisSpacingInBaseUnit(AxisType.atAxisZ, Data.ZResolutionMM);
@@ -188,12 +188,12 @@ namespace MMTransfer
                     if (Data.arrSurface[maskindex] > Int16.MinValue)
                     {
                         line.Set(ix, Data.arrSurface[maskindex]);
-                        lineMask.Set(ix, (byte)MASK_SELECTED_VALID);
+                        lineMask.Set(ix, MASK_SELECTED_VALID);
                     }
                     else
                     {
                         line.Set(ix, 0);
-                        lineMask.Set(ix, (byte)MASK_NOT_SELECTED_INVALID);
+                        lineMask.Set(ix, MASK_NOT_SELECTED_INVALID);
                     }
                     maskindex++;
                 }
@@ -262,7 +262,7 @@ namespace MMTransfer
             // take the point values.
             IMatrixStudiable mtx = (IMatrixStudiable)factory.CreateMatrixStudiable(DSStudiableType.MTX_ALTI_ND, iSizeX, iSizeY, 1, 1);
             mtx.Lock();
-            mtx.comment = "TimeStamp: " + ((double)Data.arrTimeStamp[0] / 1000000.0);
+            mtx.comment = "TimeStamp: " + (Data.arrTimeStamp[0] / 1000000.0);
             IMatrixStudiable alti = (IMatrixStudiable)factory.CreateMatrixStudiable(DSStudiableType.MTX_ALTI, iSizeX, iSizeY, 1, 1);
             IMatrixMask mask = alti.CreateMask();
 
@@ -306,7 +306,7 @@ namespace MMTransfer
                     if (Data.arrSurface[maskindex] > Int16.MinValue)
                     {
                         line.Set(ix, Data.arrSurface[maskindex]);
-                        lineMask.Set(ix, (byte)MASK_SELECTED_VALID);
+                        lineMask.Set(ix, MASK_SELECTED_VALID);
                         lineIntens.Set(ix, Data.arrIntensity[maskindex]);
                         lineUnused2.Set(ix, Data.arrIntensity[maskindex]);
                         lineUnused3.Set(ix, Data.arrIntensity[maskindex]);
@@ -314,7 +314,7 @@ namespace MMTransfer
                     else
                     {
                         line.Set(ix, 0);
-                        lineMask.Set(ix, (byte)MASK_NOT_SELECTED_INVALID);
+                        lineMask.Set(ix, MASK_NOT_SELECTED_INVALID);
                         lineIntens.Set(ix, 0);
                         lineUnused2.Set(ix, 0);
                         lineUnused3.Set(ix, 0);
@@ -345,7 +345,7 @@ namespace MMTransfer
             // One row of DataWidth points; the whole profile is line 0.
             IMatrixStudiable sld = factory.CreateProfile(iSizeX);
             IMatrixMask mask = sld.CreateMask();
-            sld.comment = "TimeStamp: " + ((double)Data.arrTimeStamp[0] / 1000000.0);
+            sld.comment = "TimeStamp: " + (Data.arrTimeStamp[0] / 1000000.0);
             sld.set_AxisSpacingInBaseUnit(AxisType.atAxisX, Data.XResolutionMM);
             sld.set_AxisSpacingInBaseUnit(AxisType.atAxisZ, Data.ZResolutionMM);
             sld.set_AxisOffsetInBaseUnit(AxisType.atAxisX, Data.XOffsetMM);
@@ -362,12 +362,12 @@ namespace MMTransfer
                 if (Data.arrProfileZ[ix] > Int16.MinValue)
                 {
                     line.Set(ix, Data.arrProfileZ[ix]);
-                    lineMask.Set(ix, (byte)MASK_SELECTED_VALID);
+                    lineMask.Set(ix, MASK_SELECTED_VALID);
                 }
                 else
                 {
                     line.Set(ix, 0);
-                    lineMask.Set(ix, (byte)MASK_NOT_SELECTED_INVALID);
+                    lineMask.Set(ix, MASK_NOT_SELECTED_INVALID);
                 }
             }
             
@@ -401,7 +401,7 @@ namespace MMTransfer
             series.set_AxisSpacingInBaseUnit(AxisType.atAxisZ, Data.ZResolutionMM);
             series.set_AxisOffsetInBaseUnit(AxisType.atAxisX, Data.XOffsetMM);
             series.set_AxisOffsetInBaseUnit(AxisType.atAxisZ, Data.ZOffsetMM);
-            series.comment = "TimeStamp: " + ((double)Data.arrTimeStamp[0] / 1000000.0);
+            series.comment = "TimeStamp: " + (Data.arrTimeStamp[0] / 1000000.0);
             string stAxisName = series.get_AxisName(AxisType.atAxisSeries);
             // The series axis is renamed to "seconds" to match the per-profile timestamps divided
             // by 1e6; the value read before it is overwritten.
@@ -414,7 +414,7 @@ namespace MMTransfer
                 // Each profile is its own one-dimensional studiable, carrying its own timestamp,
                 // axes and mask, and is placed at series index iY.
                 IMatrixStudiable sld = factory.CreateMatrixStudiable(DSStudiableType.MTX_ALTI_1D, iSizeX, 1, 1, 1) as IMatrixStudiable;
-                sld.comment = "TimeStamp: " + ((double)Data.arrTimeStamp[iY] / 1000000.0);
+                sld.comment = "TimeStamp: " + (Data.arrTimeStamp[iY] / 1000000.0);
                 IMatrixMask mask = sld.CreateMask();
                 sld.set_AxisSpacingInBaseUnit(AxisType.atAxisX, Data.XResolutionMM);
                 sld.set_AxisSpacingInBaseUnit(AxisType.atAxisZ, Data.ZResolutionMM);
@@ -432,12 +432,12 @@ namespace MMTransfer
                     if (Data.arrProfileZ[iIndex + ix] > Int16.MinValue)
                     {
                         line.Set(ix, Data.arrProfileZ[iIndex + ix]);
-                        lineMask.Set(ix, (byte)MASK_SELECTED_VALID);
+                        lineMask.Set(ix, MASK_SELECTED_VALID);
                     }
                     else
                     {
                         line.Set(ix, 0);
-                        lineMask.Set(ix, (byte)MASK_NOT_SELECTED_INVALID);
+                        lineMask.Set(ix, MASK_NOT_SELECTED_INVALID);
                     }
                 }
                 sld.Unlock();

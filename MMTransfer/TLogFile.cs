@@ -123,16 +123,16 @@ namespace MMTransfer
                 {
                     // OpenWrite does not append by itself, so the seek to the end keeps earlier
                     // lines from being overwritten.
-                    using (FileStream such = File.OpenWrite(strPath))
+                    using (FileStream stream = File.OpenWrite(strPath))
                     {
-                        such.Seek(0, SeekOrigin.End);
+                        stream.Seek(0, SeekOrigin.End);
 
                         // write new line into the logfile
                         string stMessage = "\r\n";
                         // The encoder is built with the byte order mark flag, but GetBytes returns
                         // only the text bytes and writes no mark.
                         byte[] info = new UTF8Encoding(true).GetBytes(stMessage);
-                        such.Write(info, 0, info.Length);
+                        stream.Write(info, 0, info.Length);
                     }
                 }
                 catch
@@ -181,15 +181,15 @@ namespace MMTransfer
             {
                 try
                 {
-                    using (FileStream such = File.OpenWrite(strPath))
+                    using (FileStream stream = File.OpenWrite(strPath))
                     {
-                        such.Seek(0, SeekOrigin.End);
+                        stream.Seek(0, SeekOrigin.End);
 
                         // write string into the logfile
                         string msg = stMessage;
                         msg += "\r\n";
                         byte[] info = new UTF8Encoding(true).GetBytes(msg);
-                        such.Write(info, 0, info.Length);
+                        stream.Write(info, 0, info.Length);
                     }
                 }
                 catch
