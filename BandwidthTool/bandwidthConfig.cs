@@ -671,7 +671,7 @@ namespace BandwidthTool
             // per-sensor header bytes. Example: region width 100 per sensor, two sensors and
             // spacing 0.1 give 2000 points and 4000 bytes; ipAdd = 116 + 2 * 172 = 460, so
             // dataSize is 4460.
-            double dataSize = (((sWidth / spaceCoord) * 2) + ipAdd);
+            double dataSize = (((sWidth / spaceCoord) * Headers.UNIFORM_PROFILE_SIZE) + ipAdd);
 
             // Bytes per frame times frames per second times 8, divided by 1,000,000, gives Mbps.
             // Example: 4460 bytes at 1000 Hz is 35.68 Mbps, and 38.18 after the 1.07 factor below.
